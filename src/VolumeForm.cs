@@ -45,6 +45,7 @@ namespace VolumeTray
             };
             this.MouseUp += (s, e) => dragging = false;
             this.KeyDown += (s, e) => { if (e.KeyCode == Keys.Escape) this.Hide(); };
+            this.FormClosing += (s, e) => { if (e.CloseReason == CloseReason.UserClosing) { e.Cancel = true; this.Hide(); } };
 
             var enumerator = new MMDeviceEnumerator();
             device = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);

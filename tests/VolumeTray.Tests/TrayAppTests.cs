@@ -52,6 +52,10 @@ namespace VolumeTray.Tests
             mixer.Hide();
             Raise(Field<NotifyIcon>(app, "trayIcon"), "OnDoubleClick", EventArgs.Empty);
             Assert.True(mixer.Visible);
+
+            mixer.Close();
+            Item(app, "Open Mixer").PerformClick();
+            Assert.True(mixer.Visible);
         }
 
         [Fact]
